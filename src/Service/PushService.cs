@@ -232,6 +232,12 @@ public class PushService : IPushService, IScoped, IPrivateDependency
                 payload["all"] = "true";
             }
 
+            // 设置别名（与 SendAsync 一样，只认非空字符串）
+            if (message.Extras.GetValueOrDefault("alias") is string { Length: > 0 } alias)
+            {
+                payload["alias"] = alias;
+            }
+
             // 构建消息内容
             var messageContent = new Dictionary<string, object>();
 

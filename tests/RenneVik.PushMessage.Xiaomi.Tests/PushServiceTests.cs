@@ -77,11 +77,12 @@ public class PushServiceTests
     }
 
     [Fact]
-    public async Task SendAsync_ToAlias_PostsToAlias()
+    public async Task SendAsync_ToAlias_PostsAliasToAlias()
     {
         var result = await Push().SendAsync(new UnifiedPushMessage { Extras = { ["alias"] = "bob" } });
 
         Assert.Equal("/v3/message/alias", Assert.Single(_handler.Requests).Request.RequestUri!.AbsolutePath);
+        Assert.Equal("bob", SentPayload().GetProperty("alias").GetString());
         Assert.True(result.Success);
     }
 

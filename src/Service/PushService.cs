@@ -83,11 +83,11 @@ public class PushService : IPushService, IScoped, IPrivateDependency
             // the regid endpoint. The alias is only honoured when the Extras value is a string.
             if (!string.IsNullOrEmpty(message.DeviceToken))
             {
-                apiResponse = await _service.SendToRegIdAsync(authorization, payload, default);
+                apiResponse = await _service.SendToRegIdAsync(authorization, payload, cancellationToken);
             }
             else if (!string.IsNullOrEmpty(message.Extras.GetValueOrDefault("alias") as string))
             {
-                apiResponse = await _service.SendToAliasAsync(authorization, payload, default);
+                apiResponse = await _service.SendToAliasAsync(authorization, payload, cancellationToken);
             }
             else
             {
@@ -213,9 +213,14 @@ public class PushService : IPushService, IScoped, IPrivateDependency
             // 设置目标
             if (!string.IsNullOrWhiteSpace(message.DeviceToken))
             {
-                // Target precedence: a single token, then the token list, then the topic, and
-                // finally all devices.
+                // Target precedence: a single token, then the alias, then the token list, then the
+                // topic, and finally all devices.
                 payload["registration_id"] = message.DeviceToken;
+            }
+            else if (message.Extras.GetValueOrDefault("alias") is string { Length: > 0 } alias)
+            {
+                // 与 SendAsync 一样，只认非空字符串
+                payload["alias"] = alias;
             }
             else if (message.DeviceTokens != null && message.DeviceTokens.Count > 0)
             {
@@ -230,12 +235,6 @@ public class PushService : IPushService, IScoped, IPrivateDependency
             {
                 // The all-devices flag is the string "true", not a boolean.
                 payload["all"] = "true";
-            }
-
-            // 设置别名（与 SendAsync 一样，只认非空字符串）
-            if (message.Extras.GetValueOrDefault("alias") is string { Length: > 0 } alias)
-            {
-                payload["alias"] = alias;
             }
 
             // 构建消息内容
@@ -405,11 +404,11 @@ public class PushService : IPushService, IScoped, IPrivateDependency
             // the outer payload holds it as text rather than as an object.
             payload["message"] = JsonSerializer.Serialize(messageContent);
 
-            // The log shows "设备" whenever registration_id is present; otherwise it shows topic or
-            // all-devices.
+            // The log shows "设备" whenever registration_id is present; otherwise it shows alias,
+            // topic or all-devices.
             _logger.LogDebug("构建小米推送负载完成，消息类型: {MessageType}, 目标类型: {TargetType}",
                 message.MessageType,
-                payload.ContainsKey("registration_id") ? "设备" :
+                payload.ContainsKey("registration_id") ? "设备" : payload.ContainsKey("alias") ? "别名" :
                     payload.ContainsKey("topic") ? "主题" : "全量");
 
             return payload;

@@ -83,6 +83,7 @@ public class PushServiceTests
 
         Assert.Equal("/v3/message/alias", Assert.Single(_handler.Requests).Request.RequestUri!.AbsolutePath);
         Assert.Equal("bob", SentPayload().GetProperty("alias").GetString());
+        Assert.Equal(new[] { "alias", "message" }, SentPayload().EnumerateObject().Select(p => p.Name));
         Assert.True(result.Success);
     }
 

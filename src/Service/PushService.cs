@@ -205,7 +205,7 @@ public class PushService : IPushService, IScoped, IPrivateDependency
         {
             // The null check sits inside the try, so a null message is logged before it is
             // rethrown.
-            if (message == null!)
+            if (message == null)
                 throw new ArgumentNullException(nameof(message), "推送消息不能为空");
 
             var payload = new Dictionary<string, object>();
